@@ -205,7 +205,7 @@ namespace Seagull.Controls
 
         void CaptureImage()
         {
-            if (ImageCaptureSettings.ImageCaptureType == ImageCaptureType.Scanner)
+            if (ImageCaptureSettings.ImageCaptureType == ImageCaptureType.ScannerOrCamera)
             {
                 if (string.IsNullOrEmpty(ImageCaptureSettings.DeviceUniqueId))
                 {

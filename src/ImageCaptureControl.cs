@@ -163,10 +163,10 @@ namespace Seagull.Controls
         private void CreateCaptureControl()
         {
             UserControl userControl = null;
-            // VideoCapture is used only when the type is File and the interface is Video.
-            // Everything else uses ImageCapture. The child is replaced only when its type must
-            // change.
-            if (_imageCaptureSettings.ImageCaptureType == ImageCaptureType.File && _imageCaptureSettings.DeviceInterface == ScannerInfo.ScannerInterface.Video)
+            // VideoCapture is used only when the type is ScannerOrCamera and the interface is
+            // Video. Everything else uses ImageCapture. The child is replaced only when its type
+            // must change.
+            if (_imageCaptureSettings.ImageCaptureType == ImageCaptureType.ScannerOrCamera && _imageCaptureSettings.DeviceInterface == ScannerInfo.ScannerInterface.Video)
             {
                 if (!(_iImageCapture is VideoCapture))
                 {
