@@ -199,7 +199,7 @@ namespace Seagull.Controls
                 {
                     // The text before the first colon is compared, case-sensitively, with the enum
                     // member names.
-                    string scannerInterface = DeviceUniqueId.Substring(0, DeviceUniqueId.IndexOf(':'));
+                    string scannerInterface = DeviceUniqueId.Substring(0, Math.Max(0, DeviceUniqueId.IndexOf(':')));
                     if (scannerInterface == ScannerInfo.ScannerInterface.WIA.ToString())
                     {
                         return ScannerInfo.ScannerInterface.WIA;
