@@ -45,6 +45,21 @@ namespace Seagull.Controls.Tests
                 });
                 adjust.PerformClick();
                 Assert.Equal(adjusted, control.ImageBase64);
+
+                // The external editor replaces the picture; the kept adjustments apply to it.
+                string edited = SavePicture(Path.Combine(folder, "edited.png"), 60, 40, Color.FromArgb(0, 0, 100));
+                Environment.SetEnvironmentVariable("IMAGE_EDITOR", "cp " + edited);
+                Answer(f => f is AdjustImageForm, f =>
+                {
+                    Find<Button>(f, "buttonEditImage").PerformClick();
+                    ((Button)f.AcceptButton).PerformClick();
+                });
+                adjust.PerformClick();
+                using (Bitmap picture = Decode(control.ImageBase64))
+                {
+                    Assert.Equal(new Size(30, 20), picture.Size);
+                    Assert.Equal(Color.FromArgb(127, 127, 227).ToArgb(), picture.GetPixel(15, 10).ToArgb());
+                }
             }
         }
 
@@ -76,6 +91,11 @@ namespace Seagull.Controls.Tests
                 brightness.Value = 20;
                 Assert.Equal(200, data.Brightness);
                 Assert.True(((Bitmap)form.GetAdjustedImage()).GetPixel(80, 70).R > pixel.R);
+
+                ImageBox imageBox = Find<ImageBox>(form, "imageBox");
+                imageBox.ContextMenuStrip.Items["fitInWindowToolStripMenuItem"].PerformClick();
+                Assert.False(imageBox.FitToWindow);
+                Assert.False(data.FitToWindow);
 
                 Find<Button>(form, "buttonDetectFace").PerformClick();
                 Assert.Equal(new Rectangle(16, 10, 48, 50), form.GetAdjustmentData().CropRectangle);
