@@ -138,7 +138,6 @@ namespace Leadtools.Multimedia
     /// </summary>
     public class VideoDevices
     {
-        private static readonly string[] Extensions = { ".bmp", ".png", ".jpg", ".jpeg", ".gif", ".tif", ".tiff" };
         private readonly List<VideoDevice> _devices = new List<VideoDevice>();
         private readonly CaptureCtrl _owner;
         private int _selection = -1;
@@ -146,17 +145,9 @@ namespace Leadtools.Multimedia
         internal VideoDevices(CaptureCtrl owner)
         {
             _owner = owner;
-            string folder = Environment.GetEnvironmentVariable("CAMERA_IMAGES");
-            if (!string.IsNullOrEmpty(folder) && Directory.Exists(folder))
+            foreach (string path in Stubs.ImageFolder.Files("CAMERA_IMAGES"))
             {
-                foreach (string path in Directory.GetFiles(folder))
-                {
-                    if (Array.IndexOf(Extensions, System.IO.Path.GetExtension(path).ToLowerInvariant()) >= 0)
-                    {
-                        _devices.Add(new VideoDevice(path));
-                    }
-                }
-                _devices.Sort((a, b) => string.CompareOrdinal(a.Name, b.Name));
+                _devices.Add(new VideoDevice(path));
             }
         }
 

@@ -45,8 +45,6 @@ namespace Seagull.Drawing.Scanning
     /// </summary>
     public class ScanningEngine
     {
-        static readonly string[] ImageExtensions = { ".bmp", ".png", ".jpg", ".jpeg", ".gif", ".tif", ".tiff" };
-
         public List<ScannerInfo> Scanners { get; } = new List<ScannerInfo>();
 
         /// <summary>
@@ -62,16 +60,7 @@ namespace Seagull.Drawing.Scanning
         void Enumerate()
         {
             Scanners.Clear();
-            string folder = Environment.GetEnvironmentVariable("SCANNER_IMAGES");
-            if (string.IsNullOrEmpty(folder) || !Directory.Exists(folder))
-            {
-                return;
-            }
-
-            Scanners.AddRange(Directory.GetFiles(folder)
-                .Where(f => ImageExtensions.Contains(Path.GetExtension(f).ToLowerInvariant()))
-                .OrderBy(f => Path.GetFileName(f), StringComparer.Ordinal)
-                .Select(f => new ScannerInfo(f)));
+            Scanners.AddRange(Stubs.ImageFolder.Files("SCANNER_IMAGES").Select(f => new ScannerInfo(f)));
         }
     }
 
