@@ -6,8 +6,6 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Drawing.Imaging;
-using System.Runtime.InteropServices;
 
 namespace Intel.OpenCV
 {
@@ -22,18 +20,11 @@ namespace Intel.OpenCV
             List<Rectangle> found = new List<Rectangle>();
             if (bitmap != null)
             {
-                int width = bitmap.Width;
-                int height = bitmap.Height;
-                int[] pixels = new int[width * height];
-                using (Bitmap copy = new Bitmap(bitmap))
-                {
-                    BitmapData data = copy.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
-                    for (int y = 0; y < height; y++)
-                    {
-                        Marshal.Copy(data.Scan0 + y * data.Stride, pixels, y * width, width);
-                    }
-                    copy.UnlockBits(data);
-                }
+                // The imaging stand-in reads the pixels as 32bpp ARGB.
+                Leadtools.RasterImage image = Leadtools.Drawing.RasterImageConverter.ConvertFromImage(bitmap, Leadtools.Drawing.ConvertFromImageOptions.None);
+                int width = image.Width;
+                int height = image.Height;
+                int[] pixels = image.Pixels;
 
                 bool[] skin = new bool[pixels.Length];
                 for (int i = 0; i < pixels.Length; i++)
