@@ -626,6 +626,7 @@ namespace Seagull.Controls
 				{
 					Bitmap bitmap = new Bitmap(openFileDialog.FileName);
 					LoadBitmap(bitmap);
+					OriginalImageModified = true;
 					RefreshImage();
 					imageBox.Focus();
 				}

@@ -242,11 +242,16 @@ namespace Seagull.Controls
             _imageCaptureSettings.ImageCaptureType = imageCaptureType;
             // The child is rebuilt only when switching into or out of the Video interface. For
             // example, Video to Video keeps the current child, while Video to any other interface
-            // replaces it.
+            // replaces it. A kept child is handed the settings again, so that it picks up the new
+            // device and capture type.
             if ((_imageCaptureSettings.DeviceInterface == ScannerInfo.ScannerInterface.Video) ^
                 (existingDeviceInterface == ScannerInfo.ScannerInterface.Video))
             {
                 CreateCaptureControl();
+            }
+            else
+            {
+                _iImageCapture.ImageCaptureSettings = _imageCaptureSettings;
             }
         }
 

@@ -60,6 +60,22 @@ namespace Seagull.Controls.Tests
                     Assert.Equal(new Size(30, 20), picture.Size);
                     Assert.Equal(Color.FromArgb(127, 127, 227).ToArgb(), picture.GetPixel(15, 10).ToArgb());
                 }
+
+                // A loaded picture becomes the original: a later Adjust starts from it.
+                string loaded = SavePicture(Path.Combine(folder, "loaded.png"), 60, 40, Color.FromArgb(0, 100, 0));
+                Answer(f => f is AdjustImageForm, f =>
+                {
+                    AnswerFileDialog(loaded);
+                    Find<ImageBox>(f, "imageBox").ContextMenuStrip.Items["loadImageToolStripMenuItem"].PerformClick();
+                    ((Button)f.AcceptButton).PerformClick();
+                });
+                adjust.PerformClick();
+                Answer(f => f is AdjustImageForm, f => ((Button)f.AcceptButton).PerformClick());
+                adjust.PerformClick();
+                using (Bitmap picture = Decode(control.ImageBase64))
+                {
+                    Assert.Equal(Color.FromArgb(127, 227, 127).ToArgb(), picture.GetPixel(15, 10).ToArgb());
+                }
             }
         }
 

@@ -189,15 +189,23 @@ namespace Seagull.Controls.Tests
         [Fact]
         public void ChildIsReplacedOnlyWhenTheVideoInterfaceIsEnteredOrLeft()
         {
-            Environment.SetEnvironmentVariable("CAMERA_IMAGES", NewFolder());
+            string folder = NewFolder();
+            SavePicture(Path.Combine(folder, "one.png"), 30, 20, Color.Green);
+            SavePicture(Path.Combine(folder, "two.png"), 64, 48, Color.Blue);
+            Environment.SetEnvironmentVariable("CAMERA_IMAGES", folder);
             ImageCaptureControl control = new ImageCaptureControl();
+            control.DesignView = false;
             control.DefaultFilePath = "/tmp";
             Control scanner = control.Controls[0];
             Assert.IsType<ImageCapture>(scanner);
 
+            // A kept child takes the new type and device: its button is relabelled.
             control.SetImageCaptureType(ImageCaptureType.FileBrowser, "file", "");
             Assert.Same(scanner, control.Controls[0]);
             Assert.Equal("/tmp", control.DefaultFilePath);
+            Assert.Equal("Select ...", Button(control, "captureToolStripButton").Text);
+            control.SetImageCaptureType(ImageCaptureType.ScannerOrCamera, "second", "WIA:second.png");
+            Assert.Equal("Capture ...", Button(control, "captureToolStripButton").Text);
 
             control.SetImageCaptureType(ImageCaptureType.ScannerOrCamera, "camera", "Video:one.png");
             Control camera = control.Controls[0];
@@ -205,6 +213,11 @@ namespace Seagull.Controls.Tests
 
             control.SetImageCaptureType(ImageCaptureType.ScannerOrCamera, "camera 2", "Video:two.png");
             Assert.Same(camera, control.Controls[0]);
+            Button(control, "captureToolStripButton").PerformClick();
+            using (Bitmap still = Decode(control.ImageBase64))
+            {
+                Assert.Equal(Color.Blue.ToArgb(), still.GetPixel(10, 10).ToArgb());
+            }
 
             ImageCaptureSettings settings = new ImageCaptureSettings();
             settings.DeviceUniqueId = "TWAIN:scanner";
