@@ -76,6 +76,15 @@ namespace Seagull.Framework.Controls
             }
             base.OnLostFocus(e);
         }
+
+        // Mono's UpdateEditText leaves ChangingText set when the text it sets is unchanged, as it
+        // is when Value is read between two keys; the next key would then not count as a user
+        // edit and its digit would be lost from Value.
+        protected override void UpdateEditText()
+        {
+            base.UpdateEditText();
+            ChangingText = false;
+        }
     }
 }
 
