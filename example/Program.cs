@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text;
 using System.Windows.Forms;
 using Seagull.Controls;
 
@@ -43,10 +44,11 @@ namespace Example
                     dialog.BottomMargin = options.BottomMargin;
                     if (dialog.ShowDialog(control) == DialogResult.OK)
                     {
-                        options.LeftMargin = dialog.LeftMargin;
-                        options.RightMargin = dialog.RightMargin;
-                        options.TopMargin = dialog.TopMargin;
-                        options.BottomMargin = dialog.BottomMargin;
+                        // A field left empty (NoValue) keeps the margin the settings had.
+                        options.LeftMargin = MarginOrKept(dialog.LeftMargin, options.LeftMargin);
+                        options.RightMargin = MarginOrKept(dialog.RightMargin, options.RightMargin);
+                        options.TopMargin = MarginOrKept(dialog.TopMargin, options.TopMargin);
+                        options.BottomMargin = MarginOrKept(dialog.BottomMargin, options.BottomMargin);
                         control.ImageCaptureSettings = settings;
                     }
                 }
@@ -61,7 +63,8 @@ namespace Example
             {
                 if (settingsPath != null)
                 {
-                    File.WriteAllText(settingsPath, ImageCaptureSettings.Serialize(settings));
+                    // Serialize declares UTF-16, so the file is written in that encoding.
+                    File.WriteAllText(settingsPath, ImageCaptureSettings.Serialize(settings), Encoding.Unicode);
                 }
                 int written = 0;
                 if (imagePath != null && control.ImageBase64 != null)
@@ -74,6 +77,11 @@ namespace Example
             };
 
             Application.Run(form);
+        }
+
+        static int MarginOrKept(int margin, int kept)
+        {
+            return margin == FaceDetectionOptionsForm.NoValue ? kept : margin;
         }
     }
 }
