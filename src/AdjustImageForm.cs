@@ -347,8 +347,8 @@ namespace Seagull.Controls
 			imageBox.AllowUpdate = true;
 
 			// Slider changes only set a flag; the 50 ms timer folds bursts of changes into at most
-			// one refresh per tick.
-			_timer = new Timer();
+			// one refresh per tick. It belongs to components, so disposing the form stops it.
+			_timer = new Timer(components);
 			_timer.Interval = 50;
 			_timer.Tick += new EventHandler(_timer_Tick);
 			_timer.Start();
@@ -385,7 +385,10 @@ namespace Seagull.Controls
 			}
 			set
 			{
-				LoadBitmap(new Bitmap(value));
+				using (Bitmap bitmap = new Bitmap(value))
+				{
+					LoadBitmap(bitmap);
+				}
 				// We assume the source image is not modified every time this is called.
 				OriginalImageModified = false;
 			}
@@ -450,7 +453,9 @@ namespace Seagull.Controls
 				}
 
 				// Convert image to .Net bitmap and return it
-				return RasterImageConverter.ConvertToImage(image, ConvertToImageOptions.None);
+				Image adjustedImage = RasterImageConverter.ConvertToImage(image, ConvertToImageOptions.None);
+				image.Dispose();
+				return adjustedImage;
 			}
 
 			return null;
@@ -477,10 +482,18 @@ namespace Seagull.Controls
 			try
 			{
 				// Kept as a separate copy so the caller may dispose the bitmap it passed in. Any
-				// failure is swallowed and leaves _imageChanged unset, so no refresh is queued.
+				// failure is swallowed and leaves _imageChanged unset, so no refresh is queued. The
+				// images replaced are released once both new ones exist.
+				Bitmap replacedBitmap = this._originalBitmap;
+				RasterImage replacedImage = this._originalImage;
 				this._originalBitmap = new Bitmap(bitmap);
 				this._originalImage = RasterImageConverter.ConvertFromImage(bitmap, ConvertFromImageOptions.None);
                 this._imageChanged = true;
+				if (replacedBitmap != null)
+				{
+					replacedBitmap.Dispose();
+					replacedImage.Dispose();
+				}
             }
             catch
             {
@@ -492,7 +505,15 @@ namespace Seagull.Controls
 			RasterImage image = ApplyColorCommands();
 			if (image != null)
 			{
+				// The previous preview is disposed only after the image box holds the new one, so
+				// the box never paints a disposed image.
+				Image oldImage = imageBox.Image;
 				imageBox.Image = RasterImageConverter.ConvertToImage(image, ConvertToImageOptions.None);
+				image.Dispose();
+				if (oldImage != null)
+				{
+					oldImage.Dispose();
+				}
 			}
 		}
 
@@ -624,8 +645,11 @@ namespace Seagull.Controls
 			{
 				try
 				{
-					Bitmap bitmap = new Bitmap(openFileDialog.FileName);
-					LoadBitmap(bitmap);
+					// LoadBitmap keeps its own copy, so the file is released here.
+					using (Bitmap bitmap = new Bitmap(openFileDialog.FileName))
+					{
+						LoadBitmap(bitmap);
+					}
 					OriginalImageModified = true;
 					RefreshImage();
 					imageBox.Focus();
@@ -634,6 +658,7 @@ namespace Seagull.Controls
 				{
 				}
 			}
+			openFileDialog.Dispose();
 		}
 
 		private void fitInWindowToolStripMenuItem_Click(object sender, EventArgs e)
@@ -650,9 +675,10 @@ namespace Seagull.Controls
 		private void imageBox_ZoomChangedByUser(object sender, EventArgs e)
 		{
 			this.Updating = true;
-			// A manual zoom replaces fit-to-window, so the check mark is cleared without writing
-			// FitToWindow back to the image box.
+			// A manual zoom replaces fit-to-window, so the check mark and the stored setting are
+			// cleared without writing FitToWindow back to the image box.
 			this.fitInWindowToolStripMenuItem.Checked = false;
+			_imageAdjustmentData.FitToWindow = false;
 			this.Updating = false;
 		}
 	}

@@ -53,11 +53,14 @@ namespace Seagull.Controls
 
 			if (DetectFace(bitmap, leftMargin, rightMargin, topMargin, bottomMargin, out faceRectangle))
 			{
-				RasterImage image = new RasterImage(RasterImageConverter.ConvertFromImage(bitmap, ConvertFromImageOptions.None));
+				RasterImage convertedImage = RasterImageConverter.ConvertFromImage(bitmap, ConvertFromImageOptions.None);
+				RasterImage image = new RasterImage(convertedImage);
+				convertedImage.Dispose();
 				CropCommand command = new CropCommand(new LeadRect(faceRectangle.Left, faceRectangle.Top, faceRectangle.Width, faceRectangle.Height));
 				command.Run(image);
 
 				faceImage = RasterImageConverter.ConvertToImage(image, ConvertToImageOptions.None);
+				image.Dispose();
 
 				return true;
 			}

@@ -64,6 +64,20 @@ namespace Seagull.Controls
          {
             components.Dispose();
          }
+         if (disposing)
+         {
+            // The timer would otherwise go on ticking and hold the form; the sample and the last
+            // preview are released with it.
+            _timer.Dispose();
+            if (_sampleFace != null)
+            {
+               _sampleFace.Dispose();
+            }
+            if (pictureBox.Image != null)
+            {
+               pictureBox.Image.Dispose();
+            }
+         }
 
          base.Dispose(disposing);
       }
@@ -616,6 +630,7 @@ namespace Seagull.Controls
             // box never paints a disposed image.
             Image oldImage = pictureBox.Image;
             pictureBox.Image = RasterImageConverter.ConvertToImage(image, ConvertToImageOptions.None);
+            image.Dispose();
             if (oldImage != null)
             {
                oldImage.Dispose();

@@ -513,6 +513,9 @@ namespace Seagull.Controls
                         pen.DashPattern = new float[] { 3.0F, 3.0F };
 
                         e.Graphics.DrawRectangle(pen, rctRect);
+                        pen.Dispose();
+                        clipPath.Dispose();
+                        brush.Dispose();
 			        }
 			    }
 			}

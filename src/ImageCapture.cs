@@ -335,6 +335,8 @@ namespace Seagull.Controls
         {
             // The previous images and their temp PNG are released before loading, and the
             // adjustment data is reset so crop and margins from the last picture are not reused.
+            // The preview lets go of its image first, so it never paints a disposed one.
+            pictureBoxPreview.Image = null;
             DisposeImages();
             _imageAdjustmentData.Reset(_imageCaptureSettings.FaceDetectionOptions);
 
@@ -424,6 +426,7 @@ namespace Seagull.Controls
                 OnImageCaptured();
                 _imageAdjustmentData = dialog.GetAdjustmentData();
             }
+            dialog.Dispose();
         }
 
         #region Component Designer generated code

@@ -51,11 +51,12 @@ namespace Seagull.Controls
 
         protected override void WndProc(ref Message m)
         {
-            if (m.Msg == WM_DESTROY)
+            if (m.Msg == WM_DESTROY && !RecreatingHandle)
             {
                 // The child, and any device it holds, is released as soon as the window goes away,
-                // even if Dispose is never called. DisposeCurrentControl checks for null, so it is
-                // harmless when it runs again from Dispose.
+                // even if Dispose is never called; a handle that is only being recreated keeps it.
+                // DisposeCurrentControl checks for null, so it is harmless when it runs again from
+                // Dispose.
                 DisposeCurrentControl();
             }
             base.WndProc(ref m);
@@ -234,18 +235,19 @@ namespace Seagull.Controls
         /// <param name="deviceUniqueId">The device's unique ID, or the video source's unique ID.</param>
         public void SetImageCaptureType(ImageCaptureType imageCaptureType, string deviceName, string deviceUniqueId)
         {
-            // This is read before the new name, ID and type are stored, so the check below
-            // compares against the previous interface.
+            // These are read before the new name, ID and type are stored, so the check below
+            // compares against the previous interface and type.
             ScannerInfo.ScannerInterface existingDeviceInterface = _imageCaptureSettings.DeviceInterface;
+            ImageCaptureType existingImageCaptureType = _imageCaptureSettings.ImageCaptureType;
             _imageCaptureSettings.DeviceName = deviceName;
             _imageCaptureSettings.DeviceUniqueId = deviceUniqueId;
             _imageCaptureSettings.ImageCaptureType = imageCaptureType;
-            // The child is rebuilt only when switching into or out of the Video interface. For
-            // example, Video to Video keeps the current child, while Video to any other interface
-            // replaces it. A kept child is handed the settings again, so that it picks up the new
-            // device and capture type.
-            if ((_imageCaptureSettings.DeviceInterface == ScannerInfo.ScannerInterface.Video) ^
-                (existingDeviceInterface == ScannerInfo.ScannerInterface.Video))
+            // The child is rebuilt only when switching into or out of a ScannerOrCamera device on
+            // the Video interface. For example, Video to Video keeps the current child, while Video
+            // to any other interface, or to FileBrowser, replaces it. A kept child is handed the
+            // settings again, so that it picks up the new device and capture type.
+            if ((imageCaptureType == ImageCaptureType.ScannerOrCamera && _imageCaptureSettings.DeviceInterface == ScannerInfo.ScannerInterface.Video) ^
+                (existingImageCaptureType == ImageCaptureType.ScannerOrCamera && existingDeviceInterface == ScannerInfo.ScannerInterface.Video))
             {
                 CreateCaptureControl();
             }

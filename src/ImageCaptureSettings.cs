@@ -409,8 +409,8 @@ namespace Seagull.Controls
         public object Clone()
         {
             ImageCaptureSettings settings = new ImageCaptureSettings();
-            // Copying through the Color property keeps the channels but not Auto.
-            settings.PreviewBackColor = PreviewBackColor;
+            // Copying through the XML property keeps Auto along with the channels.
+            settings.PreviewBackColorXml = PreviewBackColorXml;
             settings.PreviewBorderStyle = PreviewBorderStyle;
             settings.ImageCaptureType = ImageCaptureType;
             settings.DeviceName = DeviceName;

@@ -552,6 +552,7 @@ namespace Seagull.Controls
                 OnImageCaptured();
                 _imageAdjustmentData = f.GetAdjustmentData();
             }
+            f.Dispose();
         }
     }
 

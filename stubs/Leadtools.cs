@@ -13,7 +13,7 @@ namespace Leadtools
     /// <summary>
     /// A picture held as 32bpp ARGB pixels, row by row.
     /// </summary>
-    public class RasterImage
+    public class RasterImage : IDisposable
     {
         internal delegate void PixelFunction(ref int r, ref int g, ref int b);
 
@@ -34,6 +34,14 @@ namespace Leadtools
         public RasterImage(RasterImage image)
             : this(image.Width, image.Height, (int[])image.Pixels.Clone())
         {
+        }
+
+        /// <summary>
+        /// Releases the pixels; the image can't be used afterwards.
+        /// </summary>
+        public void Dispose()
+        {
+            Pixels = null;
         }
 
         // Runs the function on every pixel's colour channels, clamps them to 0..255 and keeps alpha.

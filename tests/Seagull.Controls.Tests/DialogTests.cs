@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 using static Seagull.Controls.Tests.TestSupport;
@@ -92,9 +93,15 @@ namespace Seagull.Controls.Tests
                 TrackBar brightness = Find<TrackBar>(form, "trackBarBrightness");
                 TrackBar contrast = Find<TrackBar>(form, "trackBarContrast");
                 TrackBar saturation = Find<TrackBar>(form, "trackBarSaturation");
+                ImageBox imageBox = Find<ImageBox>(form, "imageBox");
+                PumpUntil(() => imageBox.Image != null);
+                Image preview = imageBox.Image;
 
                 contrast.Value = 25;
                 Assert.Equal(250, form.GetAdjustmentData().Contrast);
+                // The preview that a refresh replaces is released.
+                PumpUntil(() => imageBox.Image != preview);
+                Assert.Throws<ArgumentException>(() => preview.Width);
                 Color pixel = ((Bitmap)form.GetAdjustedImage()).GetPixel(80, 70);
                 Assert.True(pixel.R < 100 && pixel.G > 150 && pixel.B < 60);
 
@@ -108,7 +115,6 @@ namespace Seagull.Controls.Tests
                 Assert.Equal(200, data.Brightness);
                 Assert.True(((Bitmap)form.GetAdjustedImage()).GetPixel(80, 70).R > pixel.R);
 
-                ImageBox imageBox = Find<ImageBox>(form, "imageBox");
                 imageBox.ContextMenuStrip.Items["fitInWindowToolStripMenuItem"].PerformClick();
                 Assert.False(imageBox.FitToWindow);
                 Assert.False(data.FitToWindow);
@@ -116,7 +122,16 @@ namespace Seagull.Controls.Tests
                 Find<Button>(form, "buttonDetectFace").PerformClick();
                 Assert.Equal(new Rectangle(16, 10, 48, 50), form.GetAdjustmentData().CropRectangle);
                 Assert.Equal(new Size(48, 50), form.GetAdjustedImage().Size);
+
+                // Disposing the form stops its preview timer.
+                form.Dispose();
+                Assert.False(PreviewTimer(form).Enabled);
             }
+        }
+
+        static Timer PreviewTimer(Form form)
+        {
+            return (Timer)form.GetType().GetField("_timer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
         }
 
         [Fact]
@@ -153,6 +168,7 @@ namespace Seagull.Controls.Tests
                 Find<Button>(form, "helpButton").PerformClick();
                 Assert.Contains("FaceDetectionOptions.html", message());
                 form.Close();
+                Assert.False(PreviewTimer(form).Enabled);
             }
         }
     }

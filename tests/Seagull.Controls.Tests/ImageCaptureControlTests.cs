@@ -111,6 +111,8 @@ namespace Seagull.Controls.Tests
             control.ImageCaptureSettings = settings;
             using (Form form = Show(control))
             {
+                // A new border recreates the window handle under Mono; the child must stay.
+                control.BorderStyle = BorderStyle.FixedSingle;
                 ToolStripButton capture = Button(control, "captureToolStripButton");
                 Assert.True(capture.Enabled);
                 Assert.Equal("Capture...", capture.Text);
@@ -207,6 +209,9 @@ namespace Seagull.Controls.Tests
             control.SetImageCaptureType(ImageCaptureType.ScannerOrCamera, "second", "WIA:second.png");
             Assert.Equal("Capture ...", Button(control, "captureToolStripButton").Text);
 
+            // A Video id takes the camera child only with the ScannerOrCamera type.
+            control.SetImageCaptureType(ImageCaptureType.FileBrowser, "camera", "Video:one.png");
+            Assert.Same(scanner, control.Controls[0]);
             control.SetImageCaptureType(ImageCaptureType.ScannerOrCamera, "camera", "Video:one.png");
             Control camera = control.Controls[0];
             Assert.IsType<VideoCapture>(camera);
