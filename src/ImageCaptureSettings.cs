@@ -107,9 +107,7 @@ namespace Seagull.Controls
             XmlSerializer serializer = new XmlSerializer(typeof(ImageCaptureSettings));
             using (TextReader textReader = new StringReader(xml))
             {
-                ImageCaptureSettings scaleSettings = (ImageCaptureSettings)serializer.Deserialize(textReader);
-
-                return scaleSettings;
+                return (ImageCaptureSettings)serializer.Deserialize(textReader);
             }
         }
 
@@ -122,17 +120,15 @@ namespace Seagull.Controls
         {
             XmlSerializer serializer = new XmlSerializer(typeof(ImageCaptureSettings));
             // The stream is read from its current position and is left open; the caller owns it.
-            ImageCaptureSettings scaleSettings = (ImageCaptureSettings)serializer.Deserialize(stream);
-
-            return scaleSettings;
+            return (ImageCaptureSettings)serializer.Deserialize(stream);
         }
 
         /// <summary>
         /// Saves the image capture settings to the XML string.
         /// </summary>
-        /// <param name="scaleSettings">The image capture settings.</param>
+        /// <param name="imageCaptureSettings">The image capture settings.</param>
         /// <returns>Serialized XML string.</returns>
-        public static string Serialize(ImageCaptureSettings scaleSettings)
+        public static string Serialize(ImageCaptureSettings imageCaptureSettings)
         {
             XmlSerializer serializer = new XmlSerializer(typeof(ImageCaptureSettings));
             // A StringWriter reports UTF-16, so the XML declaration names utf-16. Text saved in
@@ -144,7 +140,7 @@ namespace Seagull.Controls
             // declarations out of the output.
             ns.Add("", "");
 
-            serializer.Serialize(textWriter, scaleSettings, ns);
+            serializer.Serialize(textWriter, imageCaptureSettings, ns);
 
             return textWriter.ToString();
         }
@@ -152,16 +148,16 @@ namespace Seagull.Controls
         /// <summary>
         /// Saves the image capture settings to the stream.
         /// </summary>
-        /// <param name="scaleSettings">The image capture settings.</param>
+        /// <param name="imageCaptureSettings">The image capture settings.</param>
         /// <param name="stream">The stream to which to save.</param>
-        public static void Serialize(ImageCaptureSettings scaleSettings, Stream stream)
+        public static void Serialize(ImageCaptureSettings imageCaptureSettings, Stream stream)
         {           
             XmlSerializer serializer = new XmlSerializer(typeof(ImageCaptureSettings));
             XmlSerializerNamespaces ns = new XmlSerializerNamespaces();
             ns.Add("", "");
 
             // Written at the stream's current position; the stream is left open for the caller.
-            serializer.Serialize(stream, scaleSettings, ns);
+            serializer.Serialize(stream, imageCaptureSettings, ns);
         }
         #endregion  
         #region Properties
