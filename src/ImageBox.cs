@@ -323,8 +323,8 @@ namespace Seagull.Controls
 						
 				// An 800x600 client and a 1600x900 image give r1 0.5 and r2 0.667. The smaller,
 				// 0.5, shows the whole image.
-				decimal r1 = (decimal)ClientRectangle.Width / (decimal) _image.Width;
-			    decimal r2 = (decimal)ClientRectangle.Height / (decimal)_image.Height;
+				decimal r1 = (decimal)ClientRectangle.Width / _image.Width;
+			    decimal r2 = (decimal)ClientRectangle.Height / _image.Height;
 				if (_fitToWindow)
 				{
 					    _zoomFactor = Math.Min(r1, r2);
@@ -367,7 +367,7 @@ namespace Seagull.Controls
 		{
 			// Convert.ToInt32 rounds decimal halves to even. At zoom 1.5, 3 maps to 4 (from 4.5)
 			// and 5 maps to 8 (from 7.5).
-			return Convert.ToInt32((decimal) value * _zoomFactor);
+			return Convert.ToInt32(value * _zoomFactor);
 		}
 
 		/// <summary>
@@ -379,7 +379,7 @@ namespace Seagull.Controls
 		{
 			// The zoom must be non-zero here, since decimal division by zero throws
 			// DivideByZeroException.
-			return Convert.ToInt32((decimal) value / _zoomFactor);
+			return Convert.ToInt32(value / _zoomFactor);
 		}
 
 		/// <summary>
@@ -389,10 +389,8 @@ namespace Seagull.Controls
 		/// <returns>The converted point.</returns>
 		private Point ImageToView(Point point)
 		{
-			Point autoScrollPosition = AutoScrollPosition;
-
 			return new Point(
-				autoScrollPosition.X + ZoomMul(point.X),
+				AutoScrollPosition.X + ZoomMul(point.X),
 				AutoScrollPosition.Y + ZoomMul(point.Y));
 		}
 
@@ -496,7 +494,7 @@ namespace Seagull.Controls
 			        if (!CropRectangle.IsEmpty)
 			        {
 			            // Darken the area outside the crop rectangle and outline it
-			            Rectangle rctRect = ImageToView(CropRectangle);
+			            Rectangle cropViewRectangle = ImageToView(CropRectangle);
 
 			            Brush brush = new SolidBrush(Color.FromArgb(128, Color.Black));
 			            
@@ -504,7 +502,7 @@ namespace Seagull.Controls
                         clipPath.AddRectangle(new Rectangle(0, 0, ZoomMul(_image.Width), ZoomMul(_image.Height)));
                         // FillPath uses the alternate fill mode by default, so the crop rectangle
                         // becomes a hole and only the image area around it is darkened.
-                        clipPath.AddRectangle(rctRect);
+                        clipPath.AddRectangle(cropViewRectangle);
 
                         e.Graphics.FillPath(brush, clipPath);
 
@@ -512,7 +510,7 @@ namespace Seagull.Controls
 			            pen.DashStyle = DashStyle.Custom;
                         pen.DashPattern = new float[] { 3.0F, 3.0F };
 
-                        e.Graphics.DrawRectangle(pen, rctRect);
+                        e.Graphics.DrawRectangle(pen, cropViewRectangle);
                         pen.Dispose();
                         clipPath.Dispose();
                         brush.Dispose();
@@ -801,7 +799,7 @@ namespace Seagull.Controls
 		}
 		#endregion
 		/// <summary>
-		/// Disables paining.
+		/// Disables painting.
 		/// </summary>
 		private void BeginDraw()
 		{
@@ -809,7 +807,7 @@ namespace Seagull.Controls
         }
 
 		/// <summary>
-		/// Enables paining.
+		/// Enables painting.
 		/// </summary>
 		private void EndDraw()
 		{
