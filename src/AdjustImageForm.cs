@@ -428,7 +428,7 @@ namespace Seagull.Controls
 		{
 			_imageAdjustmentData = imageAdjustmentData;
 			imageBox.AllowUpdate = false;
-			imageBox.CropRectangle = new System.Drawing.Rectangle(_imageAdjustmentData.CropRectangle.X, _imageAdjustmentData.CropRectangle.Y, _imageAdjustmentData.CropRectangle.Width, _imageAdjustmentData.CropRectangle.Height);
+			imageBox.CropRectangle = _imageAdjustmentData.CropRectangle;
 			imageBox.ZoomFactor = _imageAdjustmentData.ZoomFactor;
 			imageBox.FitToWindow = _imageAdjustmentData.FitToWindow;
 			imageBox.AllowUpdate = true;

@@ -53,9 +53,7 @@ namespace Seagull.Controls
 
 			if (DetectFace(bitmap, leftMargin, rightMargin, topMargin, bottomMargin, out faceRectangle))
 			{
-				RasterImage convertedImage = RasterImageConverter.ConvertFromImage(bitmap, ConvertFromImageOptions.None);
-				RasterImage image = new RasterImage(convertedImage);
-				convertedImage.Dispose();
+				RasterImage image = RasterImageConverter.ConvertFromImage(bitmap, ConvertFromImageOptions.None);
 				CropCommand command = new CropCommand(new LeadRect(faceRectangle.Left, faceRectangle.Top, faceRectangle.Width, faceRectangle.Height));
 				command.Run(image);
 
@@ -72,10 +70,10 @@ namespace Seagull.Controls
 			int leftMargin, int rightMargin, int topMargin, int bottomMargin,
 			out Rectangle rectangle)
 		{
-			FaceDetector fd = new FaceDetector();
+			FaceDetector faceDetector = new FaceDetector();
 			Rectangle[] faceRectangles;
 
-			if (bitmap != null && fd.Detect(bitmap, out faceRectangles) > 0)
+			if (bitmap != null && faceDetector.Detect(bitmap, out faceRectangles) > 0)
 			{
 				int index = 0;
 

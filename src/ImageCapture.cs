@@ -237,7 +237,7 @@ namespace Seagull.Controls
                 else
                 {
                     // A cancel or any other scan failure ends without a message.
-                    if (result.Exception is Drawing.Scanning.InvalidDeviceException)
+                    if (result.Exception is InvalidDeviceException)
                     {
                         MessageBox.Show(Resources.IdsInvalidImageCaptureDevice,
                             Resources.IdsImageCapture, MessageBoxButtons.OK, MessageBoxIcon.Hand);

@@ -463,17 +463,17 @@ namespace Seagull.Controls
                     _originalImage = _axVideoCapture.AxCaptureCtrl.CaptureImage();
                     if (this.ImageCaptureSettings.EnableFaceDetection)
                     {
-                        Rectangle faceDetection;
+                        Rectangle faceRectangle;
                         // DetectFace gets its own Bitmap copy and returns a separate cropped
                         // image. _capturedImage then differs from _originalImage, and the two are
                         // disposed separately.
                         ControlUtility.DetectFace(new Bitmap(_originalImage), 
                             this._imageAdjustmentData.FaceDetectionLeftMargin, this._imageAdjustmentData.FaceDetectionRightMargin,
                             this._imageAdjustmentData.FaceDetectionTopMargin, this._imageAdjustmentData.FaceDetectionBottomMargin,
-                            out faceDetection, out _capturedImage);
+                            out faceRectangle, out _capturedImage);
                         // The detected rectangle is kept as the crop, so the adjust dialog opens
                         // with the face crop already applied.
-                        this._imageAdjustmentData.CropRectangle = faceDetection;
+                        this._imageAdjustmentData.CropRectangle = faceRectangle;
                     }
                     else
                     {
